@@ -371,10 +371,10 @@ namespace ld24
                 node = next;
             }
 
-            // Each touching pair is visited twice, once in each order, so BounceShips runs twice
-            // per pair per frame.
+            // Each touching pair is bounced once: a second bounce, in the other order, would
+            // reflect the velocities back.
             foreach (Baddy b in this.Baddies)
-                foreach (Baddy c in this.Baddies)
+                foreach (Baddy c in this.Baddies.SkipWhile(x => x != b).Skip(1))
                     if (b != c && IntersectCircles(b.Pos, b.Size, c.Pos, c.Size).HasValue)
                         BounceShips(b, c);
 
