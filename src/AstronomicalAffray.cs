@@ -375,7 +375,7 @@ namespace ld24
             // reflect the velocities back.
             foreach (Baddy b in this.Baddies)
                 foreach (Baddy c in this.Baddies.SkipWhile(x => x != b).Skip(1))
-                    if (b != c && IntersectCircles(b.Pos, b.Size, c.Pos, c.Size).HasValue)
+                    if (IntersectCircles(b.Pos, b.Size, c.Pos, c.Size).HasValue)
                         BounceShips(b, c);
 
             if (this.PlayerShip.Health > 0f)
