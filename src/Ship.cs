@@ -48,7 +48,8 @@ namespace ld24
 // ReSharper disable RedundantAssignment
                 float factor = (float)Math.Max(AirResistanceFactor * Velo.Length(), 0.5f);
 // ReSharper restore RedundantAssignment
-                Velo -= factor * ElapsedTime * Velo / Velo.Length();
+                // Drag brings the ship to rest; it never turns it round.
+                Velo -= Math.Min(factor * ElapsedTime, Velo.Length()) * Velo / Velo.Length();
             }
             else
             {
