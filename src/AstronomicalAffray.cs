@@ -386,7 +386,7 @@ namespace ld24
             // Fits the whole room to the viewport. Example: at 800x600 (aspect 1.333) with room
             // 1.2 x 0.9, BaseH = max(0.9, 0.9) = 0.9. Dividing by 0.9 gives a view 1.333 x 1, so
             // the room fills 90% of the height.
-            float BaseH = (float)Math.Max(this.RoomSize.X / this.GraphicsDevice.Viewport.AspectRatio, this.RoomSize.Y);
+            float BaseH = Math.Max(this.RoomSize.X / this.GraphicsDevice.Viewport.AspectRatio, this.RoomSize.Y);
             this.CameraSize = new Vector2(BaseH * this.GraphicsDevice.Viewport.AspectRatio, BaseH) / 0.9f;
 
             BulletSet.Update(elapsed);
@@ -523,7 +523,7 @@ namespace ld24
                 {
                     // Fades over the last second of life, 255 alpha per second remaining. It only
                     // ever lowers the bullet's own alpha.
-                    float F = 255f * ((float)B.DeathTime.Value - this.InGameTime);
+                    float F = 255f * (B.DeathTime.Value - this.InGameTime);
 
                     if (F < c1.A)
                         c1.A = (byte)F;
@@ -613,7 +613,7 @@ namespace ld24
             Vector2 FinishPos = this.WorldToScreen(BottomRight);
             Vector2 MidPos = new Vector2(StartPos.X + (FinishPos.X - StartPos.X) * HealthFraction, FinishPos.Y);
             // Colour runs from red at 0, through yellow at 0.5, to green at 1.
-            Color C = new Color((float)Math.Min(2f - 2f * HealthFraction, 1f), (float)Math.Min(2f * HealthFraction, 1f), 0f, 1f);
+            Color C = new Color(Math.Min(2f - 2f * HealthFraction, 1f), Math.Min(2f * HealthFraction, 1f), 0f, 1f);
 
             this.sb.Draw(this.OnePixelTex, new Rectangle((int)StartPos.X, (int)StartPos.Y, (int)(MidPos.X - StartPos.X), (int)(MidPos.Y - StartPos.Y)), C);
         }

@@ -46,7 +46,7 @@ namespace ld24
             if (Velo.Length() > 0.00001f)
             {
 // ReSharper disable RedundantAssignment
-                float factor = (float)Math.Max(AirResistanceFactor * Velo.Length(), 0.5f);
+                float factor = Math.Max(AirResistanceFactor * Velo.Length(), 0.5f);
 // ReSharper restore RedundantAssignment
                 // Drag brings the ship to rest; it never turns it round.
                 Velo -= Math.Min(factor * ElapsedTime, Velo.Length()) * Velo / Velo.Length();

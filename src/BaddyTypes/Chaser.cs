@@ -57,7 +57,7 @@ namespace ld24.BaddyTypes
             Result.BulletDamage = BulletDamage;
             float HealthFactor = Game.RNG.Float(1 / 1.2f, 1.2f);
             // The floor keeps the child at least 0.02 across.
-            HealthFactor = (float)Math.Max(HealthFactor, 0.02f / Size);
+            HealthFactor = Math.Max(HealthFactor, 0.02f / Size);
             // Health scales with the square of the size factor, like area. A factor of 1.2 gives
             // 1.44 times the parent's health.
             Result.Health = Result.StartHealth = StartHealth * HealthFactor * HealthFactor;
