@@ -357,8 +357,8 @@ namespace ld24
                     {
                         // Contact hurts only while the player is alive. The baddy's DamageDealt
                         // grows too, which raises its later weight for mutation.
-                        Vector2? Q = IntersectCircles(b.Pos, b.Size, this.PlayerShip.Pos, this.PlayerShip.Size);
-                        if (Q.HasValue)
+                        Vector2? Intersection = IntersectCircles(b.Pos, b.Size, this.PlayerShip.Pos, this.PlayerShip.Size);
+                        if (Intersection.HasValue)
                         {
                             this.PlayerShip.Health -= b.CollideDamage;
                             b.DamageDealt += b.CollideDamage;
@@ -441,11 +441,11 @@ namespace ld24
         {
             // Below 0.15 relative speed there is no sound. Above it, volume rises with speed and
             // caps at 1. Example: speed 0.4 gives volume 0.25.
-            float S = Math.Min(Speed - 0.15f, 1f);
+            float Volume = Math.Min(Speed - 0.15f, 1f);
 
-            if (S > 0f)
+            if (Volume > 0f)
             {
-                this.BounceSound.Play(S, 0f, 0f);
+                this.BounceSound.Play(Volume, 0f, 0f);
             }
         }
 
@@ -517,19 +517,19 @@ namespace ld24
 
             foreach (Bullet B in this.BulletSet.Bullets)
             {
-                Color c1 = B.Color;
+                Color BulletColor = B.Color;
 
                 if (B.DeathTime.HasValue)
                 {
                     // Fades over the last second of life, 255 alpha per second remaining. It only
                     // ever lowers the bullet's own alpha.
-                    float F = 255f * (B.DeathTime.Value - this.InGameTime);
+                    float Alpha = 255f * (B.DeathTime.Value - this.InGameTime);
 
-                    if (F < c1.A)
-                        c1.A = (byte)F;
+                    if (Alpha < BulletColor.A)
+                        BulletColor.A = (byte)Alpha;
                 }
 
-                sb.Draw(this.Roundy, this.MakeDrawRect(B.Pos, B.Size), c1);
+                sb.Draw(this.Roundy, this.MakeDrawRect(B.Pos, B.Size), BulletColor);
             }
 
             // Displays
@@ -542,8 +542,8 @@ namespace ld24
 
             if (this.EasyMode)
             {
-                float pad2 = this.RoomSize.X * 0.72f / 2f;
-                this.DrawText(sb, "Easy Mode", new Vector2(pad2, 0.38f), Vector2.One / 2, 0.06f, Color.White);
+                float pad = this.RoomSize.X * 0.72f / 2f;
+                this.DrawText(sb, "Easy Mode", new Vector2(pad, 0.38f), Vector2.One / 2, 0.06f, Color.White);
             }
 
             if (this.paused)
@@ -562,10 +562,10 @@ namespace ld24
             }
             else if (PreGameMode == -4)
             {
-                float Facet = 0.25f;
-                // Facet 0.25 crops the texture to its top quarter and centres that strip where it
-                // sits in the full image at stage -3.
-                sb.Draw(this.Instructions, MakeDrawRect(new Vector2(0f, -0.8f * (1f - Facet) / 2f), new Vector2(0.8f, 0.8f * Facet)), new Rectangle(0, 0, this.Instructions.Width, (int)(Facet * this.Instructions.Height)), Color.White);
+                float ShownFraction = 0.25f;
+                // ShownFraction 0.25 crops the texture to its top quarter and centres that strip
+                // where it sits in the full image at stage -3.
+                sb.Draw(this.Instructions, MakeDrawRect(new Vector2(0f, -0.8f * (1f - ShownFraction) / 2f), new Vector2(0.8f, 0.8f * ShownFraction)), new Rectangle(0, 0, this.Instructions.Width, (int)(ShownFraction * this.Instructions.Height)), Color.White);
             }
             else if (PreGameMode == -3)
             {
@@ -590,8 +590,8 @@ namespace ld24
             }
             // End Displays
 
-            Vector2 CursorPosApx = ScreenToWorld(new Vector2(this.LastM.X, this.LastM.Y));
-            sb.Draw(this.Cursor, MakeDrawRect(CursorPosApx, 0.05f), Color.LightBlue);
+            Vector2 CursorPos = ScreenToWorld(new Vector2(this.LastM.X, this.LastM.Y));
+            sb.Draw(this.Cursor, MakeDrawRect(CursorPos, 0.05f), Color.LightBlue);
 
             sb.End();
             base.Draw(gameTime);
@@ -599,11 +599,11 @@ namespace ld24
 
         public void DrawText(SpriteBatch UseSB, string Text, Vector2 WorldPos, Vector2 Alignment, float WorldHeight, Color Color)
         {
-            Vector2 TextSizemp = this.DisplayFont.MeasureString(Text);
+            Vector2 TextSize = this.DisplayFont.MeasureString(Text);
             // Scale that makes the text WorldHeight tall in world units. Alignment (0.5, 0.5)
             // centres the text on WorldPos.
-            float FMul = WorldHeight / this.CameraSize.Y * this.ResScale.Y / TextSizemp.Y;
-            Vector2 PosCorner = WorldToScreen(WorldPos) - Alignment * FMul * TextSizemp;
+            float FMul = WorldHeight / this.CameraSize.Y * this.ResScale.Y / TextSize.Y;
+            Vector2 PosCorner = WorldToScreen(WorldPos) - Alignment * FMul * TextSize;
             UseSB.DrawString(this.DisplayFont, Text, PosCorner, Color, 0f, Vector2.Zero, FMul, SpriteEffects.None, 0f);
         }
 

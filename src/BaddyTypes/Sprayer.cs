@@ -79,10 +79,10 @@ namespace ld24.BaddyTypes
                     // direction, with one cycle every SpraySweepPeriod seconds. The phase follows
                     // game time, not the spray start.
                     double TargetAngle = PrimaryAngle + SprayAngle * Math.Sin(Game.InGameTime / SpraySweepPeriod * 2 * Math.PI);
-                    Vector2 TargetHeading2 = new Vector2((float)Math.Cos(TargetAngle), (float)Math.Sin(TargetAngle));
+                    Vector2 SprayHeading = new Vector2((float)Math.Cos(TargetAngle), (float)Math.Sin(TargetAngle));
                     // With the default 0.05 s between shots, a 4 s spray fires about 80 bullets at
                     // speed 0.6.
-                    Game.BulletSet.NewBullet(Pos, TargetHeading2 * 0.6f, 0.015f, true, false, BulletDamage, BulletColor, null, this);
+                    Game.BulletSet.NewBullet(Pos, SprayHeading * 0.6f, 0.015f, true, false, BulletDamage, BulletColor, null, this);
                     LastFiringTime = Game.InGameTime;
                 }
             }
