@@ -463,8 +463,7 @@ namespace ld24
         /// </summary>
         public Vector2 RandomPosInRoom(float Size)
         {
-            float PosSize = Size;
-            return new Vector2(RNG.Float(-RoomSize.X / 2 + PosSize, RoomSize.X / 2 - PosSize), RNG.Float(-RoomSize.Y / 2 + PosSize, RoomSize.Y / 2 - PosSize));
+            return new Vector2(RNG.Float(-RoomSize.X / 2 + Size, RoomSize.X / 2 - Size), RNG.Float(-RoomSize.Y / 2 + Size, RoomSize.Y / 2 - Size));
         }
 
         private void MakeBulletExplosion(Vector2 Pos, Vector2 CentralVelo, float MaxSpeed, int count, Color Color)
@@ -548,8 +547,7 @@ namespace ld24
 
             if (this.paused)
             {
-                string A = (this.PlayerShip.Health <= 0f) ? "DEAD" : "PAUSED";
-                this.DrawText(sb, A, new Vector2(0f, -0.05f), Vector2.One / 2, 0.10f, Color.White);
+                this.DrawText(sb, (this.PlayerShip.Health <= 0f) ? "DEAD" : "PAUSED", new Vector2(0f, -0.05f), Vector2.One / 2, 0.10f, Color.White);
                 this.DrawText(sb, "R to restart", new Vector2(0f, 0.05f), Vector2.One / 2, 0.05f, Color.White);
 
                 if (this.PlayerShip.Health > 0f)
